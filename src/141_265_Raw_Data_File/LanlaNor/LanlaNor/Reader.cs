@@ -852,7 +852,7 @@ namespace Branelor.RawDataFileIO
             return dataEvents;
         }
 
-        public (bool stoppedAtDispatchTimeOut, List<DataSegment<int>> DataSegements) GetDataSegment(int recording, Guid stream, int segmentID, long from, long to, long dispatchTo, bool stopAtDispatchTo, out bool segmentWithTimestampLargerThanToExits)
+        public (bool result, List<DataSegment<int>> dataSegments) GetDataSegment(int recording, Guid stream, int segmentID, long from, long to, long dispatchTo, bool stopAtDispatchTo, out bool segmentWithTimestampLargerThanToExits)
         {
             segmentWithTimestampLargerThanToExits = false;
             var stoppedAtDispatchTimeOut = false;
@@ -898,7 +898,7 @@ namespace Branelor.RawDataFileIO
             return (stoppedAtDispatchTimeOut, dataSegments.Count > 0 ? dataSegments : null);
         }
 
-        public (bool stoppedAtDispatchTimeOut, List<DataAverage<int>> DataAverages) GetDataAverage(int recording, Guid stream, int segmentID, long from, long to, long dispatchTo, bool stopAtDispatchTo, out bool segmentWithTimestampLargerThanToExits)
+        public (bool result, List<DataAverage<int>> dataAverage) GetDataAverage(int recording, Guid stream, int segmentID, long from, long to, long dispatchTo, bool stopAtDispatchTo, out bool segmentWithTimestampLargerThanToExits)
         {
             segmentWithTimestampLargerThanToExits = false;
             var stoppedAtDispatchTimeOut = false;

@@ -1,0 +1,6 @@
+namespace Branelor.DataStream
+{
+    public class InfoStreamAnalog : InfoStream<InfoChannel, enAnalogSubType>
+    {
+    }
+}

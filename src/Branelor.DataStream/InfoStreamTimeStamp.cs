@@ -1,0 +1,6 @@
+namespace Branelor.DataStream
+{
+    public class InfoStreamTimeStamp : InfoStream<InfoTimeStamp, enTimeStampSubType>
+    {
+    }
+}

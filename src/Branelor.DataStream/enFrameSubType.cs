@@ -1,0 +1,8 @@
+namespace Branelor.DataStream
+{
+    // data sub type of a frame stream
+    public enum enFrameSubType
+    {
+        LONG
+    }
+}
