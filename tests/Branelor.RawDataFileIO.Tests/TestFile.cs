@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Branelor.DataStream;
-using Branelor.RawDataFileIO;
 
 namespace Branelor.RawDataFileIO.Tests
 {
@@ -60,10 +59,10 @@ namespace Branelor.RawDataFileIO.Tests
             hdr.AddFrameStream(Frames, Analog, enFrameSubType.LONG, "Frames");
             hdr.AddFrameStreamEntity(Frames, frame);
             hdr.AddEventStream(Events, Analog, enEventSubType.INTEGER, "Events");
-            for (int id2 = 1; id2 <= 2; id2++)
+            for (int eventID = 1; eventID <= 2; eventID++)
             {
-                InfoEvent evt = new InfoEvent { ID = id2 };
-                evt.SourceChannels.Add(id2, Channel(id2));
+                InfoEvent evt = new InfoEvent { ID = eventID };
+                evt.SourceChannels.Add(eventID, Channel(eventID));
                 hdr.AddEventStreamEntity(Events, evt);
             }
             InfoSegment segment = new InfoSegment { ID = 1, PreInterval = 1, PostInterval = 2 };
@@ -107,7 +106,7 @@ namespace Branelor.RawDataFileIO.Tests
             }
         }
 
-        public static int[] Samples(long from, int count)
+        private static int[] Samples(long from, int count)
         {
             int[] samples = new int[count];
             for (int i = 0; i < count; i++)
