@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Branelor.DataStream;
 using Xunit;
@@ -58,7 +59,7 @@ namespace Branelor.RawDataFileIO.Tests
                 Reader reader = file.Reader;
                 Assert.Equal("MEA 60", reader.FileHdr.MeaName);
                 Assert.Equal("Tests", reader.FileHdr.ProgramName);
-                Assert.Equal("a comment", reader.FileHdr.Comment);
+                Assert.Equal("a comment, gain=2", reader.FileHdr.Comment);
                 Assert.Equal(enUnit.SECOND, reader.FileHdr.TickUnit.Type);
                 Assert.Equal(-6, reader.FileHdr.TickUnit.Exponent);
 
@@ -100,6 +101,14 @@ namespace Branelor.RawDataFileIO.Tests
                 InfoFile info = new Reader().GetFileInfo(file.Path);
                 Assert.Equal(DataIO.Magic, info.Magic);
                 Assert.Equal(18, info.FileVersion);
+
+                // the file open for reading stays readable, also after a file that is not in the format
+                string foreign = file.Path + ".foreign";
+                File.WriteAllText(foreign, "Name=no raw data file");
+                Assert.Equal(18, file.Reader.GetFileInfo(file.Path).FileVersion);
+                Assert.Throws<ExcFileIO>(() => file.Reader.GetFileInfo(foreign));
+                File.Delete(foreign);
+                Assert.Equal(new[] { 7, 8 }, file.Reader.GetChannelData<int>(1, TestFile.Analog, 1)[0]);
             }
         }
 
@@ -118,6 +127,10 @@ namespace Branelor.RawDataFileIO.Tests
                 Assert.Equal(Range(15, 47), channels[1][1500]);
                 Assert.Equal(Range(15, 5), channels[2][1500]);
                 Assert.Equal(Range(50, 12), channels[2][5000]);
+
+                // a window that ends where the chunk after a gap starts holds no sample
+                Assert.Empty(file.Reader.GetChannelData<int>(2, TestFile.Analog, 2, 2000, 5000));
+                Assert.Empty(file.Reader.GetChannelData<int>(2, TestFile.Analog, new[] { 2 }, 2000, 5000)[2]);
             }
         }
 
@@ -136,6 +149,13 @@ namespace Branelor.RawDataFileIO.Tests
                 Dictionary<long, int[]> sensor = file.Reader.GetFrameChannelData<int>(2, TestFile.Frames, 1, 2);
                 Assert.Equal(0, sensor.Keys.First());
                 Assert.Equal(Range(20, 5), sensor.Values.SelectMany(values => values));
+                Assert.Equal(Range(20, 5), Assert.Single(sensor).Value);
+                Assert.Equal(Range(21, 2), Assert.Single(file.Reader.GetFrameChannelData<int>(2, TestFile.Frames, 1, 2, 1000, 3000), run => run.Key == 1000).Value);
+                Assert.Empty(file.Reader.GetFrameChannelData<int>(2, TestFile.Frames, 1, 2, 50000, 60000));
+            }
+            using (TestFile file = new TestFile((writer, hdr) => writer.WriteRecordingHdr(hdr)))
+            {
+                Assert.Empty(file.Reader.GetFrameData<int>(2, TestFile.Frames, 1).Data);
             }
         }
 
@@ -171,6 +191,9 @@ namespace Branelor.RawDataFileIO.Tests
 
                 TimeStamp[] window = file.Reader.GetTimeStamps(2, TestFile.Stamps, 1, 3000, 7000);
                 Assert.Equal(new long[] { 3100, 5000, 6100 }, window.Select(t => t.Timestamp));
+                Assert.Equal(new long[] { 2000, 3100, 5000, 6100 }, file.Reader.GetTimeStamps(2, TestFile.Stamps, 1, 1000, 7000).Select(t => t.Timestamp));
+                Assert.Equal(new long[] { 2000 }, file.Reader.GetTimeStamps(2, TestFile.Stamps, 1, 1000, 2500).Select(t => t.Timestamp));
+                Assert.Equal(new long[] { 2000 }, file.Reader.GetDataTimeStamp(2, TestFile.Stamps, 1, 1000, 2500, TestFile.Duration, false).TimeStamps.Select(t => t.Timestamp));
 
                 DataTimeStamp data = file.Reader.GetDataTimeStamp(2, TestFile.Stamps, 1, 3000, 7000, TestFile.Duration, false);
                 Assert.Equal(new long[] { 3100, 5000, 6100 }, data.TimeStamps.Select(t => t.Timestamp));

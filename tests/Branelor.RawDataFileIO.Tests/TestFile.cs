@@ -21,7 +21,7 @@ namespace Branelor.RawDataFileIO.Tests
             this.Path = System.IO.Path.GetTempFileName();
             Writer writer = new Writer();
             writer.Open(this.Path);
-            writer.WriteFileHdr(new FileHeader { MeaName = "MEA 60", ProgramName = "Tests", Comment = "a comment" });
+            writer.WriteFileHdr(new FileHeader { MeaName = "MEA 60", ProgramName = "Tests", Comment = "a comment, gain=2" });
             RecordingHeader first = Recording(1);
             writer.WriteRecordingHdr(first);
             writer.WriteAnalog(Analog, 1, 0, new[] { 7, 8 }, sizeof(int));

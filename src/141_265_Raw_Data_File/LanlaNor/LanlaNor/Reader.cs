@@ -71,13 +71,22 @@ namespace Branelor.RawDataFileIO
 
             if (File.Exists(fileName))
             {
-                using (file = new BinaryReader(File.OpenRead(fileName)))
+                // keep the file that is open for reading
+                BinaryReader openFile = file;
+                try
                 {
-                    // Read file info from file
-                    string magic = ReadStringField("FileID", 50);
-                    int fileVersion = ReadIntField("FileVersion", 50);
+                    using (file = new BinaryReader(File.OpenRead(fileName)))
+                    {
+                        // Read file info from file
+                        string magic = ReadStringField("FileID", 50);
+                        int fileVersion = ReadIntField("FileVersion", 50);
 
-                    info = new InfoFile(magic.Replace(eol, "").TrimEnd(' ', '\r', '\n'), fileVersion);
+                        info = new InfoFile(magic.Replace(eol, "").TrimEnd(' ', '\r', '\n'), fileVersion);
+                    }
+                }
+                finally
+                {
+                    file = openFile;
                 }
             }
 
@@ -707,11 +716,11 @@ namespace Branelor.RawDataFileIO
                         break;
                     if (timeStamp.To >= to)
                     {
-                        timestamps.AddRange(timeStamp.TimeStamps.Where(i => i.Timestamp < to));
+                        timestamps.AddRange(timeStamp.TimeStamps.Where(i => i.Timestamp >= from && i.Timestamp < to));
                         break;
                     }
 
-                    timestamps.AddRange(timeStamp.TimeStamps);
+                    timestamps.AddRange(timeStamp.TimeStamps.Where(i => i.Timestamp >= from));
                 } while (!timeStamp.Last);
             }
 
@@ -738,7 +747,7 @@ namespace Branelor.RawDataFileIO
                         break;
                     if (timeStampData.To >= actualTo)
                     {
-                        timeStamps.AddRange(timeStampData.TimeStamps.Where(i => i.Timestamp < actualTo));
+                        timeStamps.AddRange(timeStampData.TimeStamps.Where(i => i.Timestamp >= from && i.Timestamp < actualTo));
                         break;
                     }
 
@@ -1054,7 +1063,7 @@ namespace Branelor.RawDataFileIO
                         fromIndex[ch] = 0;
                     }
 
-                    if (to < fromTimeStamp[ch])
+                    if (to <= fromTimeStamp[ch])
                     {
                         finished.Add(ch);
                         continue;
@@ -1192,7 +1201,7 @@ namespace Branelor.RawDataFileIO
                     fromIndex = 0;
                 }
 
-                if (to < fromTimeStamp)
+                if (to <= fromTimeStamp)
                 {
                     break;
                 }
@@ -1369,7 +1378,8 @@ namespace Branelor.RawDataFileIO
 
             List<T> dataList = new List<T>();
             InfoFrame frameInfo = RecordingHdr[recording].FrameStreams[stream].Entities.GetItem(frameID);
-            SetReaderPosition(recording, stream, frameID, from);
+            if (!SetReaderPosition(recording, stream, frameID, from))
+                return returnValue;
             DataChunk<T> data = ReadNextAnalog<T>(stream, frameID, frameInfo.RawDataBytes);
             if (data == null)
                 return returnValue;
@@ -1378,7 +1388,7 @@ namespace Branelor.RawDataFileIO
             do
             {
                 dataList.Add(data.Data[frameChannelIndex]);
-                long prevToTimeStamp = data.TimeStamp;
+                long prevToTimeStamp = data.TimeStamp + frameInfo.Tick;
 
                 data = ReadNextAnalog<T>(stream, frameID, frameInfo.RawDataBytes);
                 if (data == null)
@@ -1387,7 +1397,7 @@ namespace Branelor.RawDataFileIO
                     break;
                 }
 
-                if (prevToTimeStamp != data.TimeStamp) //data.TimeStamp should be the beginning of the next packet.
+                if (prevToTimeStamp != data.TimeStamp || data.TimeStamp >= to) //data.TimeStamp should be the beginning of the next packet.
                 {
                     returnValue.Add(prevtoTimeStamp, dataList.ToArray());
                     dataList = new List<T>();
@@ -1682,6 +1692,9 @@ namespace Branelor.RawDataFileIO
                     }
                 }
             }
+
+            if (fPosNextID[entity] == -1)
+                return false;
 
             long fPos = fPosNextID[entity];
             long fPrev = -1;
@@ -2812,7 +2825,7 @@ namespace Branelor.RawDataFileIO
         private string[] ReadField(int fieldSize)
         {
             string field = new string(@file.ReadChars(fieldSize));
-            return field.Split('=').Select(str => str.Trim()).ToArray();
+            return field.Split(new[] { '=' }, 2).Select(str => str.Trim()).ToArray();
         }
 
         private string ReadField()
