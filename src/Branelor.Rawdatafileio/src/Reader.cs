@@ -265,19 +265,19 @@ namespace Branelor.RawDataFileIO
                     long to = ReadLongField(50);
 
                     int samples = ReadIntField(50);
-                    string average_unit = ReadStringField(50);
+                    string averageUnit = ReadStringField(50);
                     int dataBytes = ReadIntField(50);
                     byte[] rawData = ReadRawData(dataBytes);
                     T[] data = new T[dataBytes / typeSize];
                     Buffer.BlockCopy(rawData, 0, data, 0, dataBytes);
 
-                    string variance_unit = ReadStringField(50);
+                    string varianceUnit = ReadStringField(50);
                     dataBytes = ReadIntField(50);
                     rawData = ReadRawData(dataBytes);
-                    T[] var = new T[dataBytes / typeSize];
-                    Buffer.BlockCopy(rawData, 0, var, 0, dataBytes);
+                    T[] variance = new T[dataBytes / typeSize];
+                    Buffer.BlockCopy(rawData, 0, variance, 0, dataBytes);
 
-                    average = new DataAverage<T>(averageID, from, to, fPosNextID[entity] == -1, data, var, samples);
+                    average = new DataAverage<T>(averageID, from, to, fPosNextID[entity] == -1, data, variance, samples);
                 }
                 else
                     throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity.ToString(), averageID));
@@ -309,19 +309,19 @@ namespace Branelor.RawDataFileIO
                         long to = ReadLongField(50);
 
                         int samples = ReadIntField(50);
-                        string average_unit = ReadStringField(50);
+                        string averageUnit = ReadStringField(50);
                         int dataBytes = ReadIntField(50);
                         byte[] rawData = ReadRawData(dataBytes);
                         T[] data = new T[dataBytes / typeSize];
                         Buffer.BlockCopy(rawData, 0, data, 0, dataBytes);
 
-                        string variance_unit = ReadStringField(50);
+                        string varianceUnit = ReadStringField(50);
                         dataBytes = ReadIntField(50);
                         rawData = ReadRawData(dataBytes);
-                        T[] var = new T[dataBytes / typeSize];
-                        Buffer.BlockCopy(rawData, 0, var, 0, dataBytes);
+                        T[] variance = new T[dataBytes / typeSize];
+                        Buffer.BlockCopy(rawData, 0, variance, 0, dataBytes);
 
-                        DataAverage<T> average = new DataAverage<T>(averageID, from, to, fPosNextID[entity] == -1, data, var, samples);
+                        DataAverage<T> average = new DataAverage<T>(averageID, from, to, fPosNextID[entity] == -1, data, variance, samples);
                         averages.Add(average);
                         cnt++;
                     }
@@ -345,19 +345,19 @@ namespace Branelor.RawDataFileIO
                         long from = ReadLongField(50);
                         long to = ReadLongField(50);
                         int samples = ReadIntField(50);
-                        string average_unit = ReadStringField(50);
+                        string averageUnit = ReadStringField(50);
                         int dataBytes = ReadIntField(50);
                         byte[] rawData = ReadRawData(dataBytes);
                         T[] data = new T[dataBytes / typeSize];
                         Buffer.BlockCopy(rawData, 0, data, 0, dataBytes);
 
-                        string variance_unit = ReadStringField(50);
+                        string varianceUnit = ReadStringField(50);
                         dataBytes = ReadIntField(50);
                         rawData = ReadRawData(dataBytes);
-                        T[] var = new T[dataBytes / typeSize];
-                        Buffer.BlockCopy(rawData, 0, var, 0, dataBytes);
+                        T[] variance = new T[dataBytes / typeSize];
+                        Buffer.BlockCopy(rawData, 0, variance, 0, dataBytes);
 
-                        DataAverage<T> average = new DataAverage<T>(averageID, from, to, fPosNextID[entity] == -1, data, var, samples);
+                        DataAverage<T> average = new DataAverage<T>(averageID, from, to, fPosNextID[entity] == -1, data, variance, samples);
                         averages.Add(average);
                         cnt++;
                     }
@@ -736,7 +736,7 @@ namespace Branelor.RawDataFileIO
 
             DataTimeStamp timeStampData = null;
             var timeStamps = new List<TimeStamp>();
-            var timeStampsOld = new List<TimeStamp>();
+            var chunkTimeStamps = new List<TimeStamp>();
             var actualTo = stopAtDispatchTo ? Math.Min(to, dispatchTo) : to;
             if (SetReaderPosition(recording, stream, timeStampID, from))
             {
@@ -751,18 +751,18 @@ namespace Branelor.RawDataFileIO
                         break;
                     }
 
-                    timeStampsOld.Clear();
+                    chunkTimeStamps.Clear();
                     foreach (var timestamp in timeStampData.TimeStamps)
                     {
                         if (timestamp.Timestamp >= from)
                         {
-                            timeStampsOld.Add(timestamp);
+                            chunkTimeStamps.Add(timestamp);
                         }
                     }
 
-                    if (timeStampsOld.Count > 0)
+                    if (chunkTimeStamps.Count > 0)
                     {
-                        timeStamps.AddRange(timeStampsOld.ToArray());
+                        timeStamps.AddRange(chunkTimeStamps.ToArray());
                     }
                 } while (!timeStampData.Last);
             }
@@ -1383,7 +1383,7 @@ namespace Branelor.RawDataFileIO
             DataChunk<T> data = ReadNextAnalog<T>(stream, frameID, frameInfo.RawDataBytes);
             if (data == null)
                 return returnValue;
-            long prevtoTimeStamp = data.TimeStamp;
+            long subchunkStartTimestamp = data.TimeStamp;
 
             do
             {
@@ -1393,15 +1393,15 @@ namespace Branelor.RawDataFileIO
                 data = ReadNextAnalog<T>(stream, frameID, frameInfo.RawDataBytes);
                 if (data == null)
                 {
-                    returnValue.Add(prevtoTimeStamp, dataList.ToArray());
+                    returnValue.Add(subchunkStartTimestamp, dataList.ToArray());
                     break;
                 }
 
                 if (prevToTimeStamp != data.TimeStamp || data.TimeStamp >= to) //data.TimeStamp should be the beginning of the next packet.
                 {
-                    returnValue.Add(prevtoTimeStamp, dataList.ToArray());
+                    returnValue.Add(subchunkStartTimestamp, dataList.ToArray());
                     dataList = new List<T>();
-                    prevtoTimeStamp = data.TimeStamp;
+                    subchunkStartTimestamp = data.TimeStamp;
                 }
             } while (data.TimeStamp < to);
             return returnValue;
@@ -1571,7 +1571,7 @@ namespace Branelor.RawDataFileIO
                 fPrevIDPrev = fPrevID;
                 fNextPrev = fNext;
                 fCurr = fPos;
-                @file.BaseStream.Seek(fCurr, SeekOrigin.Begin);
+                file.BaseStream.Seek(fCurr, SeekOrigin.Begin);
 
                 ReadIntField(50);
                 fPrev = ReadLongField(50);
@@ -1636,7 +1636,7 @@ namespace Branelor.RawDataFileIO
                 fPrevIDPrev = fPrevID;
                 fNextPrev = fNext;
                 fCurr = fPos;
-                @file.BaseStream.Seek(fCurr, SeekOrigin.Begin);
+                file.BaseStream.Seek(fCurr, SeekOrigin.Begin);
 
                 ReadIntField(50);
                 fPrev = ReadLongField(50);
@@ -1708,7 +1708,7 @@ namespace Branelor.RawDataFileIO
                 fPrevIDPrev = fPrevID;
                 fNextPrev = fNext;
                 fCurr = fPos;
-                @file.BaseStream.Seek(fCurr, SeekOrigin.Begin);
+                file.BaseStream.Seek(fCurr, SeekOrigin.Begin);
 
                 ReadIntField(50);
                 fPrev = ReadLongField(50);
@@ -1770,7 +1770,7 @@ namespace Branelor.RawDataFileIO
                 fPrevIDPrev = fPrevID;
                 fNextPrev = fNext;
                 fCurr = fPos;
-                @file.BaseStream.Seek(fCurr, SeekOrigin.Begin);
+                file.BaseStream.Seek(fCurr, SeekOrigin.Begin);
 
                 ReadIntField(50);
                 fPrev = ReadLongField(50);
@@ -1844,7 +1844,7 @@ namespace Branelor.RawDataFileIO
                 fPrevIDPrev = fPrevID;
                 fNextPrev = fNext;
                 fCurr = fPos;
-                @file.BaseStream.Seek(fCurr, SeekOrigin.Begin);
+                file.BaseStream.Seek(fCurr, SeekOrigin.Begin);
 
                 ReadIntField(50);
                 fPrev = ReadLongField(50);
@@ -1956,7 +1956,7 @@ namespace Branelor.RawDataFileIO
 
         private RecordingHeader ReadRecordingHdr(long fPos)
         {
-            @file.BaseStream.Seek(fPos, SeekOrigin.Begin);
+            file.BaseStream.Seek(fPos, SeekOrigin.Begin);
 
             RecordingHeader hdr = new RecordingHeader();
 
@@ -1967,8 +1967,8 @@ namespace Branelor.RawDataFileIO
             // Since file version 10
             if (FileHdr.FileVersion >= 10)
             {
-                hdr.FPosEntitiySizes = ReadLongField(50);
-                ReadEntitySizes(hdr, hdr.FPosEntitiySizes);
+                hdr.FPosEntitySizes = ReadLongField(50);
+                ReadEntitySizes(hdr, hdr.FPosEntitySizes);
             }
 
             hdr.RecordingType = ReadStringField(50);
@@ -2664,10 +2664,10 @@ namespace Branelor.RawDataFileIO
             if (fPos == -1)
                 return;
 
-            long pos = @file.BaseStream.Position;
+            long pos = file.BaseStream.Position;
 
             // Seek position of chunk
-            @file.BaseStream.Seek(fPos, SeekOrigin.Begin);
+            file.BaseStream.Seek(fPos, SeekOrigin.Begin);
 
             int entities = ReadIntField("EntitySizes", 50);
             for (int i = 0; i < entities; i++)
@@ -2678,7 +2678,7 @@ namespace Branelor.RawDataFileIO
             }
 
             // Restore position of stream
-            @file.BaseStream.Seek(pos, SeekOrigin.Begin);
+            file.BaseStream.Seek(pos, SeekOrigin.Begin);
         }
 
         private void ReadIndex(RecordingHeader hdr, long fPos)
@@ -2686,10 +2686,10 @@ namespace Branelor.RawDataFileIO
             if (fPos == -1)
                 return;
 
-            long pos = @file.BaseStream.Position;
+            long pos = file.BaseStream.Position;
 
             // Seek position of chunk
-            @file.BaseStream.Seek(fPos, SeekOrigin.Begin);
+            file.BaseStream.Seek(fPos, SeekOrigin.Begin);
 
             int id;
             if (FileHdr.FileVersion > 6)
@@ -2724,7 +2724,7 @@ namespace Branelor.RawDataFileIO
             }
 
             // Restore position of stream
-            @file.BaseStream.Seek(pos, SeekOrigin.Begin);
+            file.BaseStream.Seek(pos, SeekOrigin.Begin);
         }
 
         private string ReadStringField(int fieldSize)
@@ -2824,19 +2824,19 @@ namespace Branelor.RawDataFileIO
 
         private string[] ReadField(int fieldSize)
         {
-            string field = new string(@file.ReadChars(fieldSize));
+            string field = new string(file.ReadChars(fieldSize));
             return field.Split(new[] { '=' }, 2).Select(str => str.Trim()).ToArray();
         }
 
         private string ReadField()
         {
             int size = CheckCount(ReadIntField("FieldSize", 50), 1);
-            return new string(@file.ReadChars(size));
+            return new string(file.ReadChars(size));
         }
 
         private int CheckCount(int count, int bytesPerItem)
         {
-            long remaining = @file.BaseStream.Length - @file.BaseStream.Position;
+            long remaining = file.BaseStream.Length - file.BaseStream.Position;
             if (count < 0 || (long)count * bytesPerItem > remaining)
                 throw new ExcFileIO("Wrong File Format. Invalid size: " + count);
             return count;
@@ -2845,7 +2845,7 @@ namespace Branelor.RawDataFileIO
         private byte[] ReadRawData(int dataBytes)
         {
             CheckCount(dataBytes, 1);
-            byte[] rawData = @file.ReadBytes(dataBytes);
+            byte[] rawData = file.ReadBytes(dataBytes);
             if (rawData.Length != dataBytes)
                 throw new ExcFileIO("Wrong File Format. Unexpected end of data");
             return rawData;

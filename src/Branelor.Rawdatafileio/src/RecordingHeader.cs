@@ -16,7 +16,7 @@ namespace Branelor.RawDataFileIO
         {
             this.FPosFirstChunk = -1;
             this.FPosNextRecordingHdr = -1;
-            this.FPosEntitiySizes = -1;
+            this.FPosEntitySizes = -1;
             this.RecordingID = -1;
             this.RecordingType = "";
             this.EntityMap = new Dictionary<Guid, Dictionary<Int32, Int32>>();
@@ -35,7 +35,7 @@ namespace Branelor.RawDataFileIO
         #region private properties
         internal Int64 FPosFirstChunk { get; set; }
         internal Int64 FPosNextRecordingHdr { get; set; }
-        internal Int64 FPosEntitiySizes { get; set; }
+        internal Int64 FPosEntitySizes { get; set; }
         // keeps track of identification number for every entity in every stream
         internal Dictionary<Guid, Dictionary<Int32, Int32>> EntityMap { get; private set; }
         // contains sample indexes for every entity in every stream
