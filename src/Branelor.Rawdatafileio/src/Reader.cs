@@ -231,7 +231,7 @@ namespace Branelor.RawDataFileIO
                     chunk = new DataChunk<T>(id, timeStamp, fPosNextID[entity] == -1, data);
                 }
                 else
-                    throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity.ToString(), id));
+                    throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity, id));
             }
 
             return chunk;
@@ -280,7 +280,7 @@ namespace Branelor.RawDataFileIO
                     average = new DataAverage<T>(averageID, from, to, fPosNextID[entity] == -1, data, variance, samples);
                 }
                 else
-                    throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity.ToString(), averageID));
+                    throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity, averageID));
             }
 
             return average;
@@ -326,7 +326,7 @@ namespace Branelor.RawDataFileIO
                         cnt++;
                     }
                     else
-                        throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity.ToString(), averageID));
+                        throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity, averageID));
                 }
             }
             else
@@ -362,7 +362,7 @@ namespace Branelor.RawDataFileIO
                         cnt++;
                     }
                     else
-                        throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity.ToString(), averageID));
+                        throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity, averageID));
                 }
 
                 averages.Reverse();
@@ -432,7 +432,7 @@ namespace Branelor.RawDataFileIO
                     segment = new DataSegment<T>(segmentID, timeStamp, fPosNextID[entity] == -1, rawSegments, tag);
                 }
                 else
-                    throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity.ToString(), segmentID));
+                    throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity, segmentID));
             }
 
             return segment;
@@ -479,7 +479,7 @@ namespace Branelor.RawDataFileIO
                         cnt++;
                     }
                     else
-                        throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity.ToString(), segmentID));
+                        throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity, segmentID));
                 }
             }
             else
@@ -517,7 +517,7 @@ namespace Branelor.RawDataFileIO
                         cnt++;
                     }
                     else
-                        throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity.ToString(), segmentID));
+                        throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity, segmentID));
                 }
 
                 segments.Reverse();
@@ -549,7 +549,7 @@ namespace Branelor.RawDataFileIO
                     events = new DataEvent<T>(eventID, timeStamp, channelMask, fPosNextID[entity] == -1, data);
                 }
                 else
-                    throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity.ToString(), eventID));
+                    throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity, eventID));
             }
 
             return events;
@@ -612,7 +612,7 @@ namespace Branelor.RawDataFileIO
                     }
                 }
                 else
-                    throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity.ToString(), timeStampID));
+                    throw new ExcFileIO(string.Format("Error while reading data from entity {0} (ID: {1})", entity, timeStampID));
             }
 
             return timeStamps;
@@ -762,7 +762,7 @@ namespace Branelor.RawDataFileIO
 
                     if (chunkTimeStamps.Count > 0)
                     {
-                        timeStamps.AddRange(chunkTimeStamps.ToArray());
+                        timeStamps.AddRange(chunkTimeStamps);
                     }
                 } while (!timeStampData.Last);
             }
@@ -1339,9 +1339,8 @@ namespace Branelor.RawDataFileIO
                 return returnValue;
             }
 
-            long samples;
             InfoFrame frameInfo = RecordingHdr[recording].FrameStreams[stream].Entities.GetItem(frameID);
-            samples = ((to - from) / frameInfo.Tick);
+            long samples = (to - from) / frameInfo.Tick;
             DataChunk<T> chunk = new DataChunk<T>();
             if (SetReaderPosition(recording, stream, frameID, from))
             {
@@ -1466,22 +1465,22 @@ namespace Branelor.RawDataFileIO
             if (!RecordingHdr.ContainsKey(recording))
             {
                 #if DEBUG
-                Trace.TraceWarning("Recording: " + recording.ToString() + " does not exist");
+                Trace.TraceWarning("Recording: " + recording + " does not exist");
                 #endif
                 return false;
             }
             if (!RecordingHdr[recording].EntityMap.ContainsKey(stream))
             {
                 #if DEBUG
-                Trace.TraceWarning("Stream: " + stream.ToString() + " does not exist in recording: " + recording.ToString());
+                Trace.TraceWarning("Stream: " + stream + " does not exist in recording: " + recording);
                 #endif
                 return false;
             }
             if (!RecordingHdr[recording].EntityMap[stream].ContainsKey(id))
             {
                 #if DEBUG
-                Trace.TraceWarning("Channel id: " + id.ToString() + " does not exist in recording: " + recording.ToString()
-                    + " in stream: " + stream.ToString());
+                Trace.TraceWarning("Channel id: " + id + " does not exist in recording: " + recording
+                    + " in stream: " + stream);
                 #endif
                 return false;
             }

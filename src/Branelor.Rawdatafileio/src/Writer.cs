@@ -59,11 +59,11 @@ namespace Branelor.RawDataFileIO {
 
         if (hdrFPosNextRecordingHdr != -1) {
           file.BaseStream.Seek(hdrFPosNextRecordingHdr, SeekOrigin.Begin);
-          WriteField(50, "FPosNextRecordingHdr", (fPosNextRecordingHdr).ToString());
+          WriteField(50, "FPosNextRecordingHdr", fPosNextRecordingHdr.ToString());
           file.BaseStream.Seek(0, SeekOrigin.End);
         } else {
           file.BaseStream.Seek(hdrFPosFirstRecordingHdr, SeekOrigin.Begin);
-          WriteField(50, "FPosFirstRecordingHdr", (fPosNextRecordingHdr).ToString());
+          WriteField(50, "FPosFirstRecordingHdr", fPosNextRecordingHdr.ToString());
           file.BaseStream.Seek(0, SeekOrigin.End);
         }
 
@@ -143,10 +143,10 @@ namespace Branelor.RawDataFileIO {
           string conversionFactors = "";
           for (int x = frame.Frame.Left; x <= frame.Frame.Right; x++) {
             for (int y = frame.Frame.Top; y <= frame.Frame.Bottom; y++) {
-              conversionFactors += (frame.GetSensorConversionFactor(x, y).ToString() + " ");
+              conversionFactors += frame.GetSensorConversionFactor(x, y) + " ";
             }
           }
-          conversionFactors = conversionFactors.TrimEnd(new char[] { ' ' });
+          conversionFactors = conversionFactors.TrimEnd(' ');
           WriteField(conversionFactors);
 
           WriteField(50, "Tick", frame.Tick.ToString());
@@ -338,7 +338,7 @@ namespace Branelor.RawDataFileIO {
     public void FinishRecording(long duration) {
       lock (writeLock) {
         fPosEntitySizes = file.BaseStream.Position;
-        WriteField(50, "EntitySizes", (recordingHdr.EntitySizes.Count).ToString());
+        WriteField(50, "EntitySizes", recordingHdr.EntitySizes.Count.ToString());
         foreach (int entity in recordingHdr.EntitySizes.Keys) {
           WriteField(50, "Entity", entity.ToString());
           WriteField(50, "Size", recordingHdr.EntitySizes[entity].ToString());
@@ -421,7 +421,7 @@ namespace Branelor.RawDataFileIO {
 
         int byteSizeToWrite = 0;
         foreach (KeyValuePair<int, T[]> pair in data) {
-          { byteSizeToWrite = pair.Value.Length * typeSize; }
+          byteSizeToWrite = pair.Value.Length * typeSize;
           if (writeSegmentByteBuffer.Length != byteSizeToWrite) {
             writeSegmentByteBuffer = new byte[byteSizeToWrite];
           }
