@@ -7,8 +7,8 @@ using Xunit;
 
 namespace Branelor.RawDataFileIO.Tests
 {
-    // one test for each job of the library
-    public class JobTests
+    // writes each kind of data and reads it back through the public read calls
+    public class ReadWriteTests
     {
         private static int[] Range(int from, int count)
         {

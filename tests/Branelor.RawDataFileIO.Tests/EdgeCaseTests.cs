@@ -8,8 +8,8 @@ using Xunit;
 
 namespace Branelor.RawDataFileIO.Tests
 {
-    // the rules, branches and error paths the jobs rest on
-    public class RuleTests
+    // positioning, windows, label clipping and the error paths
+    public class EdgeCaseTests
     {
         [Fact]
         public void GapBetweenChunksStartsANewRun()
