@@ -736,7 +736,6 @@ namespace Branelor.RawDataFileIO
 
             DataTimeStamp timeStampData = null;
             var timeStamps = new List<TimeStamp>();
-            var chunkTimeStamps = new List<TimeStamp>();
             var actualTo = stopAtDispatchTo ? Math.Min(to, dispatchTo) : to;
             if (SetReaderPosition(recording, stream, timeStampID, from))
             {
@@ -751,19 +750,7 @@ namespace Branelor.RawDataFileIO
                         break;
                     }
 
-                    chunkTimeStamps.Clear();
-                    foreach (var timestamp in timeStampData.TimeStamps)
-                    {
-                        if (timestamp.Timestamp >= from)
-                        {
-                            chunkTimeStamps.Add(timestamp);
-                        }
-                    }
-
-                    if (chunkTimeStamps.Count > 0)
-                    {
-                        timeStamps.AddRange(chunkTimeStamps);
-                    }
+                    timeStamps.AddRange(timeStampData.TimeStamps.Where(i => i.Timestamp >= from));
                 } while (!timeStampData.Last);
             }
 
