@@ -101,6 +101,8 @@ namespace Branelor.RawDataFileIO.Tests
                 {
                     File.WriteAllText(path, "Name=no raw data file");
                     Assert.Throws<ExcFileIO>(() => new Reader().FileOpen(path));
+                    // the failed open has let go of the file
+                    new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
                     byte[] bytes = File.ReadAllBytes(file.Path);
                     File.WriteAllBytes(path, bytes.Take(bytes.Length / 2).ToArray());
                     Assert.Throws<ExcFileIO>(() => new Reader().FileOpen(path));
@@ -141,6 +143,14 @@ namespace Branelor.RawDataFileIO.Tests
                 Assert.Empty(file.Reader.GetChannelData<int>(2, Guid.NewGuid(), 1));
                 Assert.Empty(file.Reader.GetChannelData<int>(2, TestFile.Analog, 9));
                 Assert.Empty(file.Reader.GetChannelData<int>(2, TestFile.Analog, 1, 5000, 1000));
+                Assert.Empty(file.Reader.GetEvents<int>(9, TestFile.Events, 1));
+                Assert.Null(file.Reader.GetDataEvents(9, TestFile.Events, 1, 0, 8000, 8000, false));
+                Assert.Null(file.Reader.GetDataTimeStamp(9, TestFile.Stamps, 1, 0, 8000, 8000, false));
+                Assert.Null(file.Reader.GetDataSegment(9, TestFile.Segments, 1, 0, 8000, 8000, false, out _).dataSegments);
+                Assert.Null(file.Reader.GetDataAverage(9, TestFile.Averages, 1, 0, 8000, 8000, false, out _).dataAverage);
+                Assert.False(file.Reader.SetReaderPosition(9, TestFile.Segments, 1, 0, true));
+                Assert.False(file.Reader.SetReaderPosition(9, TestFile.Analog, 0L));
+                Assert.False(file.Reader.SetReaderPosition(9, TestFile.Analog, new List<int> { 1 }, 0L));
             }
         }
     }

@@ -42,16 +42,24 @@ namespace Branelor.RawDataFileIO
             {
                 Reset();
                 file = new BinaryReader(File.OpenRead(fileName));
-                // === File Header ===
-                FileHdr = ReadFileHdr();
-
-                // === Recording Header ===
-                fPosNextRecordingHdr = FileHdr.FPosFirstRecordingHdr;
-                while (fPosNextRecordingHdr != -1)
+                try
                 {
-                    RecordingHeader hdr = ReadRecordingHdr(fPosNextRecordingHdr);
-                    RecordingHdr.Add(hdr.RecordingID, hdr);
-                    fPosNextRecordingHdr = hdr.FPosNextRecordingHdr;
+                    // === File Header ===
+                    FileHdr = ReadFileHdr();
+
+                    // === Recording Header ===
+                    fPosNextRecordingHdr = FileHdr.FPosFirstRecordingHdr;
+                    while (fPosNextRecordingHdr != -1)
+                    {
+                        RecordingHeader hdr = ReadRecordingHdr(fPosNextRecordingHdr);
+                        RecordingHdr.Add(hdr.RecordingID, hdr);
+                        fPosNextRecordingHdr = hdr.FPosNextRecordingHdr;
+                    }
+                }
+                catch
+                {
+                    file.Close();
+                    throw;
                 }
                 IsFileOpen = true;
             }
@@ -157,7 +165,7 @@ namespace Branelor.RawDataFileIO
         {
             bool ret = false;
 
-            if (RecordingHdr[recording].GetStreamType(stream) == enStreamType.SEGMENT && IsAccessible(recording, stream, id))
+            if (IsAccessible(recording, stream, id) && RecordingHdr[recording].GetStreamType(stream) == enStreamType.SEGMENT)
             {
                 int entity = RecordingHdr[recording].EntityMap[stream][id];
                 long tick = RecordingHdr[recording].GetTick(stream, id);
@@ -176,6 +184,9 @@ namespace Branelor.RawDataFileIO
         */
         public bool SetReaderPosition(int recording, Guid stream, long timeStamp)
         {
+            if (!RecordingHdr.ContainsKey(recording))
+                return false;
+
             List<int> ids = RecordingHdr[recording].GetIDs(stream);
 
             bool ret = true;
@@ -193,7 +204,7 @@ namespace Branelor.RawDataFileIO
             bool ret = true;
             foreach (int id in channelIDs)
             {
-                if (!RecordingHdr[recording].ContainsEntity(stream, id))
+                if (!RecordingHdr.ContainsKey(recording) || !RecordingHdr[recording].ContainsEntity(stream, id))
                     ret = false;
                 else
                 {
@@ -633,7 +644,7 @@ namespace Branelor.RawDataFileIO
         {
             List<DataEvent<T>> events = new List<DataEvent<T>>();
 
-            if (!IsAccessible(recording, stream, eventID, 0, RecordingHdr[recording].Duration))
+            if (!RecordingHdr.ContainsKey(recording) || !IsAccessible(recording, stream, eventID, 0, RecordingHdr[recording].Duration))
                 return events;
 
             if (!RecordingHdr[recording].EventStreams.ContainsKey(stream))
@@ -731,7 +742,7 @@ namespace Branelor.RawDataFileIO
         public DataTimeStamp GetDataTimeStamp(int recording, Guid stream, int timeStampID, long from, long to, long dispatchTo,
             bool stopAtDispatchTo)
         {
-            if (!RecordingHdr[recording].TimeStampStreams.ContainsKey(stream))
+            if (!RecordingHdr.ContainsKey(recording) || !RecordingHdr[recording].TimeStampStreams.ContainsKey(stream))
                 return null;
 
             DataTimeStamp timeStampData = null;
@@ -818,7 +829,7 @@ namespace Branelor.RawDataFileIO
         public List<DataEvent<int>> GetDataEvents(int recording, Guid stream, int eventID, long from, long to, long dispatchTo, bool stopAtDispatchTo
             )
         {
-            if (!RecordingHdr[recording].EventStreams.ContainsKey(stream))
+            if (!RecordingHdr.ContainsKey(recording) || !RecordingHdr[recording].EventStreams.ContainsKey(stream))
                 return null;
 
             //setting up the exit conditions
@@ -853,7 +864,7 @@ namespace Branelor.RawDataFileIO
             segmentWithTimestampLargerThanToExits = false;
             var stoppedAtDispatchTimeOut = false;
 
-            if (!RecordingHdr[recording].SegmentStreams.ContainsKey(stream))
+            if (!RecordingHdr.ContainsKey(recording) || !RecordingHdr[recording].SegmentStreams.ContainsKey(stream))
                 return (true, null);
 
             var dataSegments = new List<DataSegment<int>>();
@@ -899,7 +910,7 @@ namespace Branelor.RawDataFileIO
             segmentWithTimestampLargerThanToExits = false;
             var stoppedAtDispatchTimeOut = false;
 
-            if (!RecordingHdr[recording].SegmentStreams.ContainsKey(stream))
+            if (!RecordingHdr.ContainsKey(recording) || !RecordingHdr[recording].SegmentStreams.ContainsKey(stream))
                 return (true, null);
 
             var dataAverages = new List<DataAverage<int>>();
