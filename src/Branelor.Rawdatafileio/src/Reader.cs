@@ -58,7 +58,7 @@ namespace Branelor.RawDataFileIO
                 }
                 catch
                 {
-                    file.Close();
+                    FileClose();
                     throw;
                 }
                 IsFileOpen = true;
